@@ -249,11 +249,11 @@ namespace HTSHelper
             Plate curPlate = null;
             bool CheckForRowsPerPlate = RowsPerPlate > 0;
             // Auto-detect: rows are counted up to the first blank line after some data. Leading
-            // blank lines are skipped. If there is no blank line at all, RowsPerPlate stays
-            // negative.
+            // blank lines are skipped. The end of the file counts as a blank line, so a file with
+            // no blank line at all is one plate.
             if (RowsPerPlate < 0)
             {
-                foreach (string Ln in Lines)
+                foreach (string Ln in Lines.Concat(new string[] { "" }))
                 {
                     if (Ln.Trim().Length > 0)
                         CurRow += 1;

@@ -213,8 +213,8 @@ namespace HTSHelper
         {
             Buf.Append(Data.NumPlates.ToString()).Append(" ");
             Buf.Append(Data.NumRows.ToString()).Append(" ");
-            // A trailing empty line is appended here and after the loop, so the file has one more
-            // line than 1 + rows*columns.
+            // Every line ends with a newline and none follows the last, so the file has exactly
+            // 1 + rows*columns lines.
             Buf.Append(Data.NumColumns.ToString()).AppendLine();
             for (int iCol = 0; iCol < Data.NumColumns; iCol++)
             {
@@ -231,7 +231,6 @@ namespace HTSHelper
                         return false;
                 }
             }
-            Buf.AppendLine();
             return Flush();
         }
 

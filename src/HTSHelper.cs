@@ -192,10 +192,9 @@ namespace HTSHelper
                 if (OutputFormat == FileFormats.Unknown)
                     OutputFormat = FileFormats.Auto;
 
-                // With no output name and no explicit format, OutputFormat stays Auto and no
-                // extension is added.
-                if ((OutputFormat == FileFormats.Auto) && (OutputFileName != ""))
-                    OutputFormat = FileFormatFromFileName(OutputFileName);
+                // With no output name and no explicit format, the output takes the input's format.
+                if (OutputFormat == FileFormats.Auto)
+                    OutputFormat = (OutputFileName != "") ? FileFormatFromFileName(OutputFileName) : InputFormat;
             }
 
             if (OutputFormat == FileFormats.Asy)
@@ -205,7 +204,7 @@ namespace HTSHelper
             }
 
             if (OutputFormat == FileFormats.Csv)
-                OutputFormat = FileFormats.Csv;
+                OutputFormat = FileFormats.CsvData;
 
             // Needs Action to be set first, because the suffix of the generated name depends on
             // it.
@@ -226,7 +225,8 @@ namespace HTSHelper
                 {
                     if (Data != null)
                     {
-                        ConfigOutput();
+                        if (!ConfigOutput())
+                            return false;
                         switch (Action)
                         {
                             case Actions.Convert: break;
