@@ -190,16 +190,16 @@ namespace HTSHelper
         }
 
         /// <summary>
-        /// Str is the text between a Plate tag and the next '&lt;'. Empty lines are dropped, so
-        /// blank lines inside a plate are allowed. Rows and columns must match the plate size
-        /// exactly.
+        /// Str is the text between a Plate tag and the next '&lt;'. Empty lines and lines of only
+        /// spaces or tabs are dropped, so blank lines inside a plate are allowed. Rows and columns
+        /// must match the plate size exactly.
         /// </summary>
         protected bool ParseTabbedData(string Str, Plate PL, out string Msg)
         {
             // Both '\r' and '\n' are separators, so CRLF, LF and CR line endings all split the
             // same way.
             char[] Sep = "\r\n".ToCharArray();
-            string[] SubStrings = Str.Split(Sep, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] SubStrings = Str.Split(Sep, System.StringSplitOptions.RemoveEmptyEntries).Where(S => S.Trim().Length > 0).ToArray();
             if (SubStrings.Length != PL.NumRows)
             {
                 Msg = "Bad rows number: " + SubStrings.Length + " instead of the expected " + PL.NumRows;
@@ -602,8 +602,12 @@ namespace HTSHelper
                 int ind = Text.IndexOf("<", CurIdx);
                 // Without another '<', the data runs to the end of the text.
                 string NewText = ind >= CurIdx ? Text.Substring(CurIdx, ind - CurIdx) : Text.Substring(CurIdx);
-                // No bounds check is made on an implied index. A plate after the last one, with no
-                // "no" attribute, makes Idx equal NPlates.
+                // A plate after the last one, with no "no" attribute, makes Idx equal NPlates.
+                if (Idx >= NPlates)
+                {
+                    Messages.Add("More plates than the " + NPlates + " that the ASSAY tag declares!");
+                    return null;
+                }
                 if (Filled[Idx])
                 {
                     Messages.Add("Repetition of plate number: '" + (Idx + 1) + "'!");
@@ -702,10 +706,10 @@ namespace HTSHelper
                 {
                     try
                     {
-                        // Uses double.Parse with the current culture rather than G.ParseDouble. An
-                        // unparseable value does not fail the read: it is stored as 0 with a
-                        // warning.
-                        double dbl = double.Parse(SubStr.Trim());
+                        // A '.' is the decimal point whatever the current culture, as in
+                        // G.ParseDouble. An unparseable value does not fail the read: it is stored
+                        // as 0 with a warning.
+                        double dbl = double.Parse(SubStr.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                         Data[j, Row, Column] = dbl;
                     }
                     catch

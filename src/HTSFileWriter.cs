@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 namespace HTSHelper
 {
@@ -167,7 +168,7 @@ namespace HTSHelper
                     {
                         if (iCol > 0)
                             Buf.Append(", ");
-                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat));
+                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat, CultureInfo.InvariantCulture));
                     }
                     Buf.AppendLine();
                     if (!CheckFlush())
@@ -194,7 +195,7 @@ namespace HTSHelper
                         Buf.Append((iPl + 1).ToString()).Append(", ");
                         Buf.Append((iRow + 1).ToString()).Append(", ");
                         Buf.Append((iCol + 1).ToString()).Append(", ");
-                        Buf.AppendLine(Data[iPl, iRow, iCol].ToString(NumFormat));
+                        Buf.AppendLine(Data[iPl, iRow, iCol].ToString(NumFormat, CultureInfo.InvariantCulture));
                     }
                 if (!CheckFlush())
                     return false;
@@ -224,7 +225,7 @@ namespace HTSHelper
                     {
                         if (iPl > 0)
                             Buf.Append("\t");
-                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat));
+                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat, CultureInfo.InvariantCulture));
                     }
                     Buf.AppendLine();
                     if (!CheckFlush())
@@ -254,7 +255,7 @@ namespace HTSHelper
                     {
                         if (iCol > 0)
                             Buf.Append("\t");
-                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat));
+                        Buf.Append(Data[iPl, iRow, iCol].ToString(NumFormat, CultureInfo.InvariantCulture));
                     }
                     Buf.AppendLine();
                     if (!CheckFlush())

@@ -586,6 +586,7 @@ namespace HTSHelper
         this.InputFileTextBox.SelectionStart = fname.Length;
         this.InputFileTextBox.SelectionLength = 0;
       }
+      diag.Dispose();
     }
 
     private void OutputPrecision_ValueChanged(object sender,EventArgs e)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -55,6 +56,41 @@ namespace HTSHelper.Tests
             string Html = File.ReadAllText(Path.Combine(Folder, "e.html"));
             Assert.Contains("Plate 2", Html);
             Assert.Contains("<td class=\"cellclass\"> 134.250000 </td>", Html);
+        }
+
+        // A plate tag followed by an indented closing tag, and a second unnumbered plate in a
+        // file that declares one.
+        [Theory]
+        [InlineData("<Plate name=\"a\">\n1 2 3 4\n5 6 7 8\n9 10 11 12\n13 14 15 16\n  </Plate>\n", "Action completed.")]
+        [InlineData("<Plate name=\"a\">\n1 2 3 4\n5 6 7 8\n9 10 11 12\n13 14 15 16\n</Plate>\n<Plate name=\"b\">\n1 2 3 4\n5 6 7 8\n9 10 11 12\n13 14 15 16\n</Plate>\n", "ERROR: More plates than the 1 that the ASSAY tag declares!")]
+        public void MtxPlatesAreReadOrRefusedWithAMessage(string Plates, string Expected)
+        {
+            string Folder = TestFiles.NewFolder();
+            string Input = Path.Combine(Folder, "plates.mtx");
+            File.WriteAllText(Input, "<ASSAY plates=\"1\" rows=\"4\" columns=\"4\">\n" + Plates + "</ASSAY>\n");
+            Assert.Contains(Expected, TestFiles.RunConsole("-a", "0", "-i", Input, "-o", Path.Combine(Folder, "plates.csv"), "-off", "4"));
+        }
+
+        [Fact]
+        public void DotDecimalsAreReadAndWrittenWhateverTheCulture()
+        {
+            string Folder = TestFiles.NewFolder();
+            string Input = Path.Combine(Folder, "plates.mtr");
+            // 4 x 4 wells, column-major: line k holds k + 0.5 for row k % 4, column k / 4.
+            File.WriteAllText(Input, "1 4 4\n" + string.Join("\n", Enumerable.Range(0, 16).Select(k => k + ".5")));
+            var Old = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("Action completed.", TestFiles.RunConsole("-a", "0", "-i", Input, "-o", Path.Combine(Folder, "plates.csv"), "-off", "4"));
+                Dataset Data = TestFiles.Read(Path.Combine(Folder, "plates.csv"), FileFormats.CsvData);
+                Assert.Equal(2.5, Data[0, 2, 0]);
+                Assert.Equal(6.5, Data[0, 2, 1]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = Old;
+            }
         }
 
         [Theory]
