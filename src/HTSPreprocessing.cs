@@ -21,8 +21,7 @@ namespace HTSHelper
             double Result = 0;
             foreach (double P in AllItems())
             {
-                double T = P;
-                Result = Result + T;
+                Result = Result + P;
             }
             return Result;
         }
@@ -76,8 +75,7 @@ namespace HTSHelper
             double Result = 0;
             foreach (double P in Set)
             {
-                double T = P;
-                Result = Result + T;
+                Result = Result + P;
             }
             return Result;
         }
@@ -88,9 +86,8 @@ namespace HTSHelper
             int Count = 0;
             foreach (double P in Set)
             {
-                double T = P;
                 Count++;
-                Result = Result + T;
+                Result = Result + P;
             }
             if (Count > 0)
                 return Result / Count;
@@ -103,8 +100,7 @@ namespace HTSHelper
             double Result = 0;
             foreach (double P in Set)
             {
-                double T = P;
-                double D = T - Mean;
+                double D = P - Mean;
                 Result = Result + D * D;
             }
             return Result;
@@ -116,9 +112,8 @@ namespace HTSHelper
             int Count = 0;
             foreach (double P in Set)
             {
-                double T = P;
                 Count++;
-                double D = T - Mean;
+                double D = P - Mean;
                 Result = Result + D * D;
             }
             if (Count > 1)
@@ -144,7 +139,7 @@ namespace HTSHelper
         public virtual void Div(double X)
         {
             // X of 0 gives an infinite factor, so every value becomes infinite or NaN.
-            Mul(((double)1) / X);
+            Mul(1.0 / X);
         }
 
         public virtual void SubDiv(double A, double X)
