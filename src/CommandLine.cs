@@ -364,14 +364,12 @@ namespace HTSHelper
             {
                 // The cast relies on FileFormats values matching the numeric codes shown in the
                 // usage text.
-                FileFormats IF = (FileFormats)IFormat;
-                HTS.InputFormat = IF;
+                HTS.InputFormat = (FileFormats)IFormat;
             }
 
             if (OFormat > -1)
             {
-                FileFormats OF = (FileFormats)OFormat;
-                HTS.OutputFormat = OF;
+                HTS.OutputFormat = (FileFormats)OFormat;
             }
 
             if (Rows > -1)
@@ -392,8 +390,7 @@ namespace HTSHelper
             }
 
             // The cast relies on Actions values matching the -a codes 0..7 listed in PrintUsage.
-            Actions A = (Actions)Action;
-            Boolean Result = HTS.Execute(A);
+            Boolean Result = HTS.Execute((Actions)Action);
 
             if (Result)
                 System.Console.WriteLine("Action completed.");

@@ -73,9 +73,7 @@ namespace HTSHelper
         /// </summary>
         public static FileFormats FileFormatFromFileName(string FileName)
         {
-            string ext, Fmt;
-            ext = G.FileExtension(FileName);
-            Fmt = ext.ToLower();
+            string Fmt = G.FileExtension(FileName).ToLower();
             if (Fmt == "asy")
                 return FileFormats.Asy;
 
