@@ -131,11 +131,11 @@ namespace HTSHelper
         /// </summary>
         protected Dataset ProcessCsvFile()
         {
-            System.Text.RegularExpressions.Regex rg = new Regex(@"\w", RegexOptions.IgnoreCase);
-            System.Text.RegularExpressions.Match mt;
+            Regex WordChar = new Regex(@"\w", RegexOptions.IgnoreCase);
+            Match mt;
             foreach (string Line in Lines)
             {
-                mt = rg.Match(Line);
+                mt = WordChar.Match(Line);
                 if (mt.Success)
                 {
                     if (char.IsDigit(mt.Value[0]))
@@ -498,8 +498,8 @@ namespace HTSHelper
         /// </summary>
         protected Dataset ProcessMtxFile()
         {
-            Regex rx = new Regex(@"<\s*assay\s+([^<]*)\s*>", RegexOptions.IgnoreCase);
-            Match m = rx.Match(Text);
+            Regex AssayTag = new Regex(@"<\s*assay\s+([^<]*)\s*>", RegexOptions.IgnoreCase);
+            Match m = AssayTag.Match(Text);
             int NPlates = 0, Rows = 0, Columns = 0;
             int CurIdx = 0;
             if (m.Success)
@@ -511,8 +511,8 @@ namespace HTSHelper
                 // a plate.
                 CurIdx = m.Index + m.Value.Length;
                 string StartValue = m.Groups[1].Value;
-                var rg = new Regex(@"plates\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
-                m = rg.Match(StartValue);
+                var PlatesAttr = new Regex(@"plates\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
+                m = PlatesAttr.Match(StartValue);
                 if (m.Success)
                 {
                     NPls = m.Groups[1].Value;
@@ -523,8 +523,8 @@ namespace HTSHelper
                     Messages.Add("Bad format! ASSAY tag without 'plates' attribute!");
                     return null;
                 }
-                var ru = new Regex(@"rows\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
-                m = ru.Match(StartValue);
+                var RowsAttr = new Regex(@"rows\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
+                m = RowsAttr.Match(StartValue);
                 if (m.Success)
                 {
                     CRows = m.Groups[1].Value;
@@ -538,8 +538,8 @@ namespace HTSHelper
 
                 // "column?s" matches both "columns" and "colums". The first match in the tag is
                 // used.
-                var ri = new Regex(@"column?s\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
-                m = ri.Match(StartValue);
+                var ColumnsAttr = new Regex(@"column?s\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
+                m = ColumnsAttr.Match(StartValue);
                 if (m.Success)
                 {
                     CCols = m.Groups[1].Value;
@@ -573,9 +573,9 @@ namespace HTSHelper
             }
             Data = new Dataset(NPlates, Rows, Columns);
             int CurPlNum = -1;
-            Regex rh = new Regex(@"<\s*plate\s+([^<]*)\s*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            Regex PlateTag = new Regex(@"<\s*plate\s+([^<]*)\s*>", RegexOptions.IgnoreCase);
             bool[] Filled = new bool[NPlates];
-            m = rh.Match(Text, CurIdx);
+            m = PlateTag.Match(Text, CurIdx);
             while (m.Success)
             {
                 int Idx = 0;
@@ -584,8 +584,8 @@ namespace HTSHelper
                 // Without a "no" attribute, a plate takes the number after the previous plate
                 // read. The first plate then becomes plate 1. Numbering continues from an explicit
                 // number as well.
-                Regex ro = new Regex(@"no\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
-                m = ro.Match(Value);
+                Regex NoAttr = new Regex(@"no\s*=\s*""*\s*(\d+)\s*""*", RegexOptions.IgnoreCase);
+                m = NoAttr.Match(Value);
                 if (m.Success)
                 {
                     string Num = m.Groups[1].Value;
@@ -621,7 +621,7 @@ namespace HTSHelper
                 }
                 Filled[Idx] = true;
                 CurPlNum = Idx;
-                m = rh.Match(Text, CurIdx);
+                m = PlateTag.Match(Text, CurIdx);
             }
             for (int i = 0; i < NPlates; i++)
                 if (!Filled[i])
@@ -709,8 +709,7 @@ namespace HTSHelper
                         // A '.' is the decimal point whatever the current culture, as in
                         // G.ParseDouble. An unparseable value does not fail the read: it is stored
                         // as 0 with a warning.
-                        double dbl = double.Parse(SubStr.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
-                        Data[j, Row, Column] = dbl;
+                        Data[j, Row, Column] = double.Parse(SubStr.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {
