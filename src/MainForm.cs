@@ -331,7 +331,7 @@ namespace HTSHelper
       AboutButton.FlatAppearance.MouseDownBackColor = Color.FromArgb(224, 224, 224);
       AboutButton.FlatAppearance.MouseOverBackColor = Color.FromArgb(224, 224, 224);
       AboutButton.FlatStyle = FlatStyle.Flat;
-      AboutButton.Image = (Image)Properties.Resources.Info;
+      AboutButton.Image = Properties.Resources.Info;
       AboutButton.Location = new Point(13, 319);
       AboutButton.Margin = new Padding(0);
       AboutButton.Name = "AboutButton";
@@ -442,102 +442,100 @@ namespace HTSHelper
 
     private void ExecuteButton_Click(object sender,EventArgs e)
     {
-      string n = this.InputFileTextBox.Text.Trim();
-      string wn = this.OutputFileTextBox.Text.Trim();
-      Actions op = Actions.Undefined;
-      int ai = this.ActionBox.SelectedIndex;
+      string inputFile = this.InputFileTextBox.Text.Trim();
+      string outputFile = this.OutputFileTextBox.Text.Trim();
+      Actions action = Actions.Undefined;
+      int index = this.ActionBox.SelectedIndex;
       // These branches follow the order of the ActionBox items; adding or reordering items needs
       // the same change here and in UpdateOutputFileName.
-      if (ai==0)
-        op = Actions.MEA;
-      else if (ai==1)
-        op = Actions.PMP;
-      else if (ai==2)
-        op = Actions.WC;
-      else if (ai==3)
-        op = Actions.WC_MEA;
-      else if (ai==4)
-        op = Actions.WC_PMP;
-      else if (ai==5)
-        op = Actions.Bscore;
-      else if (ai==6)
-        op = Actions.Zscore;
-      else if (ai==7)
-        op = Actions.Convert;
+      if (index==0)
+        action = Actions.MEA;
+      else if (index==1)
+        action = Actions.PMP;
+      else if (index==2)
+        action = Actions.WC;
+      else if (index==3)
+        action = Actions.WC_MEA;
+      else if (index==4)
+        action = Actions.WC_PMP;
+      else if (index==5)
+        action = Actions.Bscore;
+      else if (index==6)
+        action = Actions.Zscore;
+      else if (index==7)
+        action = Actions.Convert;
 
-      double al = 0.0;
+      double alpha = 0.0;
       try
       {
-        // With no level selected the index is -1, the exception is swallowed, al stays 0 and the
-        // current Plate.TTest_Alpha is left unchanged.
-        al = MainForm.Alphas[this.TTestLevelBox.SelectedIndex];
+        // With no level selected the index is -1, the exception is swallowed, alpha stays 0 and
+        // the current Plate.TTest_Alpha is left unchanged.
+        alpha = MainForm.Alphas[this.TTestLevelBox.SelectedIndex];
       }
       catch
       {}
 
-      FileFormats inf = FileFormats.Unknown;
-      FileFormats outf = FileFormats.Unknown;
-      ai = this.InputFormatBox.SelectedIndex;
-      if (ai==0)
-        inf = FileFormats.Auto;
-      else if (ai==1)
-        inf = FileFormats.Mtx;
-      else if (ai==2)
-        inf = FileFormats.Mtr;
-      else if (ai==3)
-        inf = FileFormats.CsvData;
-      else if (ai==4)
-        inf = FileFormats.CsvDB;
+      FileFormats inputFormat = FileFormats.Unknown;
+      FileFormats outputFormat = FileFormats.Unknown;
+      index = this.InputFormatBox.SelectedIndex;
+      if (index==0)
+        inputFormat = FileFormats.Auto;
+      else if (index==1)
+        inputFormat = FileFormats.Mtx;
+      else if (index==2)
+        inputFormat = FileFormats.Mtr;
+      else if (index==3)
+        inputFormat = FileFormats.CsvData;
+      else if (index==4)
+        inputFormat = FileFormats.CsvDB;
       
-      ai = this.OutputFormatBox.SelectedIndex;
+      index = this.OutputFormatBox.SelectedIndex;
       // Index 0 means "same as input"; -1 (nothing selected) falls through to Auto.
-      if (ai==1)
-        outf = FileFormats.Mtx;
-      else if (ai==2)
-        outf = FileFormats.Mtr;
-      else if (ai==3)
-        outf = FileFormats.CsvData;
-      else if (ai==4)
-        outf = FileFormats.CsvDB;
-      else if (ai==5)
-        outf = FileFormats.Html;
-      else if (ai==0)
-        outf = FileFormats.SameAsInput;
+      if (index==1)
+        outputFormat = FileFormats.Mtx;
+      else if (index==2)
+        outputFormat = FileFormats.Mtr;
+      else if (index==3)
+        outputFormat = FileFormats.CsvData;
+      else if (index==4)
+        outputFormat = FileFormats.CsvDB;
+      else if (index==5)
+        outputFormat = FileFormats.Html;
+      else if (index==0)
+        outputFormat = FileFormats.SameAsInput;
       else
-        outf = FileFormats.Auto;
+        outputFormat = FileFormats.Auto;
       
       // Set values and report errors to the user, if any
-      HTSHelper R = new HTSHelper();
-      R.InputFileName = n;
-      R.OutputFileName = wn;
-      if (inf!=FileFormats.Unknown)
-        R.InputFormat = inf;
-      if (outf!=FileFormats.Unknown)
-        R.OutputFormat = outf;
-      int k = (int)this.OutputPrecision.Value;
-      R.Precision = k;
+      HTSHelper hts = new HTSHelper();
+      hts.InputFileName = inputFile;
+      hts.OutputFileName = outputFile;
+      if (inputFormat!=FileFormats.Unknown)
+        hts.InputFormat = inputFormat;
+      if (outputFormat!=FileFormats.Unknown)
+        hts.OutputFormat = outputFormat;
+      hts.Precision = (int)this.OutputPrecision.Value;
       // 0 means plates are split by blank lines, so PlateRows is only set for a positive count.
-      k = (int)this.RowsPerPlate.Value;
-      if (k>0)
-        R.PlateRows = k;
-      if (al>0.0)
-        Plate.TTest_Alpha = al;
-      R.SetUI(new MainForm.WinUI(this));
+      int rows = (int)this.RowsPerPlate.Value;
+      if (rows>0)
+        hts.PlateRows = rows;
+      if (alpha>0.0)
+        Plate.TTest_Alpha = alpha;
+      hts.SetUI(new MainForm.WinUI(this));
     
       // A fresh list per run, filled through WinUI.Error during Execute, so messages from an
       // earlier attempt are not shown again.
       this.Errors = new List<string>();
-      bool proc = R.Execute(op);
-      if (!proc)
+      if (!hts.Execute(action))
       {
-        string s = "";
-        foreach (string ms in this.Errors)
+        string message = "";
+        foreach (string error in this.Errors)
         {
-          if (s.Length>0)
-            s = s+Environment.NewLine;
-          s = s+ms;
+          if (message.Length>0)
+            message = message+Environment.NewLine;
+          message = message+error;
         }
-        MessageBox.Show(s,"ERROR",MessageBoxButtons.OK);
+        MessageBox.Show(message,"ERROR",MessageBoxButtons.OK);
       }
       else
       {
@@ -607,7 +605,7 @@ namespace HTSHelper
       else if (i==3)
         i = 0;
       string s = (i==0?"Plates are separated by at least one blank line":"All blank lines in the file will be ignored.");
-      this.RowsPerPlate.Value = (Decimal)i;
+      this.RowsPerPlate.Value = i;
       this.RowsDescr.Text = s;
     }
 
