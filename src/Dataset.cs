@@ -55,12 +55,12 @@ namespace HTSHelper
             get { return Plates.Count * Rows * Columns; }
         }
 
-        public int  NumRows
+        public int NumRows
         {
             get { return Rows; }
         }
- 
-       public int NumColumns
+
+        public int NumColumns
         {
             get { return Columns; }
         }

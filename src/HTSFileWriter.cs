@@ -151,7 +151,7 @@ namespace HTSHelper
 
         protected bool WriteAsyFile()
         {
-             return true;
+            return true;
         }
 
         /// <summary>
